@@ -1,0 +1,9 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    public class AdvancedAutoRunFilesExeCheckTaskRequest
+    {
+        public AdvancedAutoRunFilesExeCheckTaskRequest()
+        {
+        }
+    }
+}

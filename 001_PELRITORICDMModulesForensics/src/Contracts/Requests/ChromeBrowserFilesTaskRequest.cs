@@ -1,0 +1,10 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Null means no total size limit was given.
+    /// </summary>
+    public class ChromeBrowserFilesTaskRequest
+    {
+        public long? MaxTotalSize { get; set; }
+    }
+}

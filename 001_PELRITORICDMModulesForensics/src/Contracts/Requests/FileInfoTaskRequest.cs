@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Defaults to GetRemoteFilesInfo. LocalFilesPaths is null unless set.
+    /// </summary>
+    public class FileInfoTaskRequest
+    {
+        public FileInfoTaskRequest()
+        {
+            Command = FileInfoTasksEnum.GetRemoteFilesInfo;
+        }
+
+        public FileInfoTasksEnum Command { get; set; }
+
+        public IEnumerable<string> LocalFilesPaths { get; set; }
+    }
+}

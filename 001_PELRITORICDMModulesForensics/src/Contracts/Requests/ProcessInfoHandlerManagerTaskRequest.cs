@@ -1,0 +1,22 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Defaults to FillInfo. PID is a string, as in the process entity.
+    /// </summary>
+    public class ProcessInfoHandlerManagerTaskRequest
+    {
+        public ProcessInfoHandlerManagerTaskRequest()
+        {
+            Command = ProcessInfoHandlerTasksEnum.FillInfo;
+        }
+
+        public ProcessInfoHandlerTasksEnum Command { get; set; }
+
+        public string PID { get; set; }
+
+        /// <summary>
+        /// When false, the package names in the response may be left unset.
+        /// </summary>
+        public bool FullPackageNameGatherSupport { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+	/// <summary>
+	/// Only one real command; 999 is the shared fallback for invalid commands.
+	/// </summary>
+	public enum ProcessManagerTasksEnum
+	{
+		/// <summary>
+		/// Get the current running processes info
+		/// </summary>
+		GetProcessInfo = 0,
+
+		/// <summary>
+		/// For invalid commands or exceptions
+		/// </summary>
+		Unknown = 999
+	}
+}

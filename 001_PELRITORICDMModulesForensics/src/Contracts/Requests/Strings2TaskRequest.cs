@@ -1,0 +1,17 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Defaults to GetStringsFromProcess. ProcessID is 0 if unset.
+    /// </summary>
+    public class Strings2TaskRequest
+    {
+        public Strings2TaskRequest()
+        {
+            Command = Strings2TasksEnum.GetStringsFromProcess;
+        }
+
+        public Strings2TasksEnum Command { get; set; }
+
+        public int ProcessID { get; set; }
+    }
+}

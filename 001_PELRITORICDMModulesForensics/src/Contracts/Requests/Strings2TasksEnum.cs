@@ -1,0 +1,19 @@
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Dispose frees resources held for string extraction after GetStringsFromProcess requests.
+    /// </summary>
+    public enum Strings2TasksEnum
+    {
+        GetStringsFromProcess = 0,
+
+        /// <summary>
+        /// Dispose resources
+        /// </summary>
+        Dispose = 1,
+        /// <summary>
+        /// For invalid commands or exceptions
+        /// </summary>
+        Unknown = 999
+    }
+}

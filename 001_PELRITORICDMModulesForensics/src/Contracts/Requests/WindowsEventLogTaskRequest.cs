@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+{
+    /// <summary>
+    /// Defaults to GetEventsByIDs. FromTime is a non-nullable DateTime, so leaving it unset sends
+    /// DateTime.MinValue.
+    /// </summary>
+    public class WindowsEventLogTaskRequest
+    {
+        public WindowsEventLogTaskRequest()
+        {
+            Command = WindowsEventLogTasksEnum.GetEventsByIDs;
+        }
+
+        public WindowsEventLogTasksEnum Command { get; set; }
+
+        /// <summary>
+        /// Held as strings rather than integers, and may be null when not set.
+        /// </summary>
+        public IEnumerable<string> EventIDs { get; set; }
+
+        public DateTime FromTime { get; set; }
+    }
+}

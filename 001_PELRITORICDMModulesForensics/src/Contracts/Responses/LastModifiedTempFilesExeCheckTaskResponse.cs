@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using CALSAVO.RemoteAgent.Common.Utils.Autorun;
+
+namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
+{
+    /// <summary>
+    /// Last-modified temp files that passed the executable check.
+    /// </summary>
+    public class LastModifiedTempFilesExeCheckTaskResponse
+    {
+        public IEnumerable<AdvancedFileInfo> Results { get; set; }
+    }
+}
