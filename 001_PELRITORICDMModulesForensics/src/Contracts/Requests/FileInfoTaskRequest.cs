@@ -1,3 +1,4 @@
+using CALSAVO.RemoteAgent.Common.Messages;
 using System.Collections.Generic;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
@@ -9,10 +10,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
     {
         public FileInfoTaskRequest()
         {
-            Command = FileInfoTasksEnum.GetRemoteFilesInfo;
+            Command = FileInfoCommandsEnum.GetRemoteFilesInfo;
         }
 
-        public FileInfoTasksEnum Command { get; set; }
+        public FileInfoCommandsEnum Command { get; set; }
 
         public IEnumerable<string> LocalFilesPaths { get; set; }
     }

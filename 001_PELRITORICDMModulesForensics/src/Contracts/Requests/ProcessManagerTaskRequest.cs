@@ -1,3 +1,5 @@
+using CALSAVO.RemoteAgent.Common.Messages;
+
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
 {
     /// <summary>
@@ -7,9 +9,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
     {
         public ProcessManagerTaskRequest()
         {
-            Command = ProcessManagerTasksEnum.GetProcessInfo;
+            Command = ProcessManagerCommandsEnum.GetProcessInfo;
         }
 
-        public ProcessManagerTasksEnum Command { get; set; }
+        public ProcessManagerCommandsEnum Command { get; set; }
     }
 }

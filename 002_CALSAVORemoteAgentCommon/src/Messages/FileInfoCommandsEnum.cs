@@ -1,9 +1,9 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
     /// <summary>
     /// Values are explicit so command numbers stay stable if members are reordered.
     /// </summary>
-    public enum FileInfoTasksEnum
+    public enum FileInfoCommandsEnum
     {
         GetRemoteFilesInfo = 0,
 

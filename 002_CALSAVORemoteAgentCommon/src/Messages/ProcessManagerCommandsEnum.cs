@@ -1,9 +1,9 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
 	/// <summary>
 	/// Only one real command; 999 is the shared fallback for invalid commands.
 	/// </summary>
-	public enum ProcessManagerTasksEnum
+	public enum ProcessManagerCommandsEnum
 	{
 		/// <summary>
 		/// Get the current running processes info

@@ -1,0 +1,9 @@
+namespace PELRITOR.Cache.Classes
+{
+    /// <summary>
+    /// An AmCache entry; no job fills it yet.
+    /// </summary>
+    public class FileEntry
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    /// <summary>
+    /// The outcome of a launched process.
+    /// </summary>
+    public interface IProcExecResponse
+    {
+        int ExitCode { get; }
+        string Error { get; }
+        string Output { get; }
+    }
+}
