@@ -41,8 +41,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
 
             YaraResponse responseObj = (YaraResponse)commandResponse;
 
-            // Responses are checked against YaraTasksEnum, which differs from the request enum.
-            if (!Enum.IsDefined(typeof(YaraTasksEnum), (int)responseObj.Command))
+            if (!Enum.IsDefined(typeof(YaraCommandsEnum), (int)responseObj.Command))
             {
                 throw new ArgumentOutOfRangeException("responseObj.Command", String.Format("the value of {0} is not define in the response)", responseObj.Command));
             }

@@ -10,7 +10,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
         /// YaraConfig and MatchRequestOptions stay null after the parameterless constructor until
         /// they are set.
         /// </summary>
-        public YaraTasksEnum Command { get; set; }
+        public YaraCommandsEnum Command { get; set; }
         public YaraConfiguration YaraConfig { get; set; }
         public YaraMatchRequestOptions MatchRequestOptions { get; set; }
 

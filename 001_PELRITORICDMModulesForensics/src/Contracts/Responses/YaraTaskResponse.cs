@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests;
+using CALSAVO.RemoteAgent.Common.Messages;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 {
@@ -12,6 +12,6 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 
         public bool Success { get; set; }
 
-        public YaraTasksEnum Command { get; set; }
+        public YaraCommandsEnum Command { get; set; }
     }
 }

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Management.Automation;
 using YaraSharp;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalysis
@@ -85,7 +84,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
             return res;
         }
 
-        private YSCompiler Compile(string rules, Dictionary<string, object> externalVars)
+        internal YSCompiler Compile(string rules, Dictionary<string, object> externalVars)
         {
             YSCompiler compiler = new YSCompiler(externalVars);
             compiler.TryAddRules(rules, externalVars);
@@ -119,11 +118,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
             {
                 foreach (YSMatch m in kvp.Value)
                 {
-                    // Matched bytes are read as UTF-16; an odd trailing byte is decoded as a
-                    // replacement character.
-                    string text = Encoding.Unicode.GetString(m.Data);
-                    // Stripping NULs leaves readable text when the match was ASCII decoded as
-                    // UTF-16.
+                    // Matched bytes are read as UTF-8; stripping NULs leaves readable text when the
+                    // match was UTF-16 (wide) text.
+                    string text = Encoding.UTF8.GetString(m.Data);
                     text = text.Replace("\0", String.Empty);
                     results.Add(text);
                 }
@@ -196,7 +193,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
         /// Output order per matching rule is the rule line followed, when requested, by one line
         /// per matched string.
         /// </summary>
-        private List<string> GetMatchesFromRule(YSRules rules, YaraMatchRequestOptions options)
+        internal List<string> GetMatchesFromRule(YSRules rules, YaraMatchRequestOptions options)
         {
             var res = new List<string>();
             try

@@ -1,11 +1,11 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
     /// <summary>
     /// StartYara and DisposeYara bracket the match commands. Numbering differs from
     /// MemoryAnalysisYaraEnum, where behavior is 1 and DB is 2, so values cannot be cast between
     /// them.
     /// </summary>
-    public enum YaraTasksEnum
+    public enum YaraCommandsEnum
     {
         /// <summary>
         /// Initialize YaraICDM
