@@ -253,8 +253,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis
         public static Dictionary<AnalysisRankLevel, List<string>> ProcessRankingAlgorithm(IDictionary<string, MemoryAnalysisProcessEntity> processDict,
              MemoryAnalysisYaraConfig yaraRequestArgs)
         {
-            var processNamesToForceScan = new HashSet<string>(yaraRequestArgs.ProcessNamesToForceScan);
-            var processNamesToNotScan = new HashSet<string>(yaraRequestArgs.ProcessNamesToNotScan);
+            // A null or bad YARA configuration ranks with empty lists.
+            var processNamesToForceScan = new HashSet<string>(yaraRequestArgs?.ProcessNamesToForceScan ?? new string[0]);
+            var processNamesToNotScan = new HashSet<string>(yaraRequestArgs?.ProcessNamesToNotScan ?? new string[0]);
 
             var result = new Dictionary<AnalysisRankLevel, List<string>>();
             result[AnalysisRankLevel.NoLevel] = new List<string>();

@@ -90,10 +90,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
 
                 s_log.InfoFormat("Yara Start Scanning no level");
 
-                // This pass must run after levels 1 and 2, because it picks any PID not yet in
-                // m_checkedPIDs and not in NoRisk; running it earlier would scan the tiered
-                // processes twice.
-                combined = AnalyzeProcessesNoLevel(processesByPID, combined);
+                // This pass picks only the unranked PIDs not yet in m_checkedPIDs and not in
+                // NoRisk, so the tiered processes are left to their own passes.
+                combined = AnalyzeProcessesNoLevel(processesByPID, organizedPIDs, combined);
 
                 s_log.InfoFormat("Yara End Scanning no level");
 
@@ -149,18 +148,18 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
         }
 
         /// <summary>
-        /// Scans every remaining process at a 30 MB ceiling.
+        /// Scans every remaining unranked process at a 30 MB ceiling.
         /// </summary>
         IEnumerable<MemoryAnalysisProcessEntity> AnalyzeProcessesNoLevel
             (IDictionary<string, MemoryAnalysisProcessEntity> processesByPID
+           , Dictionary<AnalysisRankLevel, List<string>> organizedPIDs
            , IEnumerable<MemoryAnalysisProcessEntity> combined)
         {
             s_log.Debug("adding yaraObjs5");
 
-            var pidsNoLevel = processesByPID.Values
-            .Where(p => !m_checkedPIDs.Contains(p.PID) &&
-                !ProcessRankingHelper.NoRisk.Contains(p.ProcessName))
-                .Select(t => t.PID);
+            var pidsNoLevel = organizedPIDs[AnalysisRankLevel.NoLevel]
+            .Where(pid => !m_checkedPIDs.Contains(pid) &&
+                !ProcessRankingHelper.NoRisk.Contains(processesByPID[pid].ProcessName));
 
             // pidsNoLevel is a lazy query over m_checkedPIDs and is enumerated several times
             // inside AnalyzeProcesses, so PIDs checked while it runs can drop out of later
