@@ -58,11 +58,13 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
       
         private static readonly String s_allKeysAndValuesUSBSTOR = @"SYSTEM\CurrentControlSet\Enum\USBSTOR\{0}\*";
         private static readonly String s_deviceValueUSBSTOR = @"SYSTEM\CurrentControlSet\Enum\USBSTOR\{0}";
+        // Key names are matched without case, as the registry keeps them (Mono lists them in
+        // lower case).
         private static readonly Regex s_USBSTORRegex = 
-            new Regex(@"Disk&Ven_([^&]+)?&Prod_([^&]+)?&Rev_([^&]+)?"); 
+            new Regex(@"Disk&Ven_([^&]+)?&Prod_([^&]+)?&Rev_([^&]+)?", RegexOptions.IgnoreCase); 
         //example: USB\VID_0781&PID_5567\4C530001210620114241
         private static readonly Regex s_vIDpID_Regex =
-            new Regex(@"VID_([^&]+)?&PID_([^&]+)?");
+            new Regex(@"VID_([^&]+)?&PID_([^&]+)?", RegexOptions.IgnoreCase);
 
 
         /// <summary>
@@ -211,7 +213,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
                 getMruKeys = getMruKeys.Where(t => t.Data != "MRUList");
                 // Removes a "\1" that is followed by whitespace or the end of the string, then
                 // trims spaces. For example, "cmd\1" becomes "cmd".
-                foreach (var it in getMruKeys) { it.Value = s_regex.Replace(it.Value, string.Empty).Trim(' '); }
+                foreach (var it in getMruKeys.Where(t => t.Value != null)) { it.Value = s_regex.Replace(it.Value, string.Empty).Trim(' '); }
                 s_log.Info("Finished GetRunKeyHistoryCollection");
                 return getMruKeys;
             }
@@ -245,8 +247,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
         {
             // This is deferred LINQ. GetFirstIndex and ElementAt each enumerate allLines again, so
             // allLines must be re-enumerable and must return the same lines every time.
-            var filteredByConnecting = allLines.Where(t => t.Contains(serial) || t.Contains("Boot Session") || t.Contains("Section start"));
-            var index_serial = GetFirstIndex(filteredByConnecting, t => t.Contains(serial));
+            var filteredByConnecting = allLines.Where(t => t.IndexOf(serial, StringComparison.OrdinalIgnoreCase) >= 0 || t.Contains("Boot Session") || t.Contains("Section start"));
+            var index_serial = GetFirstIndex(filteredByConnecting, t => t.IndexOf(serial, StringComparison.OrdinalIgnoreCase) >= 0);
             if (index_serial == -1) { return string.Empty; }
             var index_timeDrive = GetFirstIndex(filteredByConnecting, t => t.Contains("Boot Session") || t.Contains("Section start"), index_serial);
             if (index_timeDrive == -1) { return string.Empty; }
@@ -848,9 +850,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
                     maxChars = keyParentMatchPart1.Length;
                 }
                 string keyMatch = key.Substring(keyParentMatch.LastIndexOf("\\") + 1, maxChars);
-                // The offset counts from the "*" itself, so restOfKey begins right after the
-                // wildcard segment only when "*" is that segment's first character.
-                string restOfKey = key.Substring(key.IndexOf("*") + maxChars);
+                // The offset counts from the start of the wildcard segment, so restOfKey begins
+                // right after that segment.
+                string restOfKey = key.Substring(keyParentMatch.LastIndexOf("\\") + 1 + maxChars);
                 var parentRegKey = OpenSubKey(node.RegistryKey, parentPath);
                 if (parentRegKey != null)
                 {

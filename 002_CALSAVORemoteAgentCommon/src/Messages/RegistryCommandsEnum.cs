@@ -1,10 +1,10 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
 	/// <summary>
-	/// Commands take 0 to 3 in declaration order, with Unknown fixed at 999 so new commands leave
+	/// Commands take 0 to 6 in declaration order, with Unknown fixed at 999 so new commands leave
 	/// it unchanged.
 	/// </summary>
-	public enum RegistryTasksEnum
+	public enum RegistryCommandsEnum
 	{
 		/// <summary>
 		/// Get value names from one or more keys paths
@@ -25,6 +25,22 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
 		/// Check if key exists
 		/// </summary>
 		IsKeyExists = 3,
+
+		/// <summary>
+		/// Get value names of a key, with whether it exists
+		/// </summary>
+		QueryValueNames = 4,
+
+		/// <summary>
+		/// Get sub key names of a key, with whether it exists
+		/// </summary>
+		QuerySubKeys = 5,
+
+		/// <summary>
+		/// Get a value as a string
+		/// </summary>
+		QueryValueAsString = 6,
+
 		/// <summary>
 		/// For invalid commands or exceptions
 		/// </summary>
