@@ -23,6 +23,11 @@ namespace PELRITOR.ICDM.Modules.Forensics
             : base(msgMgr)
         {
             Register(new ProcessManagerModuleTask());
+            Register(new RegistryModuleTask());
+            Register(new RegistryKeyCollectionModuleTask());
+            Register(new RunKeyHistoryModuleTask());
+            Register(new OfficeHistoryModuleTask());
+            Register(new UsbDeviceCollectionModuleTask(env));
         }
 
         private void Register(IICDMModuleTask moduleTask)

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests.Registry;
+using PELRITOR.ICDM.Modules.Forensics.Logic.Registry;
+
+namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
+{
+    /// <summary>
+    /// The run-key history (RunMRU, typed paths and URLs) of every user hive; only the request's
+    /// timeout is used.
+    /// </summary>
+    public class RunKeyHistoryModuleTask : RegistryKeyCollectionModuleTask
+    {
+        protected override IEnumerable<RegistryKeyResult> Collect(RegistryKeyCollectionTaskRequest request)
+        {
+            return RegistryCollectionHelper.GetRunKeyHistoryCollection(request);
+        }
+    }
+}
