@@ -23,6 +23,11 @@ namespace PELRITOR.ICDM.Modules.Forensics
             : base(msgMgr)
         {
             Register(new ProcessManagerModuleTask());
+            Register(new WinDirFileHandlerModuleTask(utilsManager));
+            Register(new RecentFileCacheModuleTask(env));
+            Register(new SetupFileModuleTask(env));
+            Register(new WIN32TasksModuleTask());
+            Register(new PSShellModuleTask(env));
         }
 
         private void Register(IICDMModuleTask moduleTask)

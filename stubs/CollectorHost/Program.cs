@@ -44,6 +44,8 @@ namespace CollectorHost
                 Mitigation = collector
             };
             var env = new EnvironmentManager(provider, settingsFile);
+            // Windows gives every process %SystemRoot%, the Windows directory.
+            Environment.SetEnvironmentVariable("SystemRoot", env.EndPointWindowsDirFullPath);
             using (var manager = new ICDMForensicsModuleTasksManager(new ICDMComm(collector, receiver), env, new UtilsManager(env)))
             {
                 receiver.ReceiveMessage(Guid.NewGuid().ToString(), requestJson);

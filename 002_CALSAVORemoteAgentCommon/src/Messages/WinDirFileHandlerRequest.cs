@@ -1,0 +1,7 @@
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    public class WinDirFileHandlerRequest : MessageBase
+    {
+        public string RelativePath { get; set; }
+    }
+}

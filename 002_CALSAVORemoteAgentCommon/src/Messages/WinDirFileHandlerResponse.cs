@@ -1,0 +1,9 @@
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    public class WinDirFileHandlerResponse : ResponseBase
+    {
+        public bool IsFileExists { get; set; }
+
+        public FileVersionInfoWrapper FileVersionInfo { get; set; }
+    }
+}
