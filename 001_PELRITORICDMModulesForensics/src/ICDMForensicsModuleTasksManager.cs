@@ -28,6 +28,11 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new RunKeyHistoryModuleTask());
             Register(new OfficeHistoryModuleTask());
             Register(new UsbDeviceCollectionModuleTask(env));
+            Register(new WinDirFileHandlerModuleTask(utilsManager));
+            Register(new RecentFileCacheModuleTask(env));
+            Register(new SetupFileModuleTask(env));
+            Register(new WIN32TasksModuleTask());
+            Register(new PSShellModuleTask(env));
         }
 
         private void Register(IICDMModuleTask moduleTask)
