@@ -23,6 +23,7 @@ namespace PELRITOR.ICDM.Modules.Forensics
             : base(msgMgr)
         {
             Register(new ProcessManagerModuleTask());
+            Register(new WmiModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)
