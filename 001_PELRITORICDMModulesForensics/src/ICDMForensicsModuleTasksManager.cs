@@ -24,6 +24,8 @@ namespace PELRITOR.ICDM.Modules.Forensics
         {
             Register(new ProcessManagerModuleTask());
             Register(new WmiModuleTask());
+            Register(new WindowsEventLogModuleTask());
+            Register(new PassTheHashModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)

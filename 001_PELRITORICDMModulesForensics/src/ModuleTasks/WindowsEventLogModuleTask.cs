@@ -43,9 +43,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
 
             WindowsEventLogResponse responseObj = (WindowsEventLogResponse)commandResponse;
 
-            // Responses are validated against WindowsEventLogTasksEnum, which differs from the
-            // request enum.
-            if (!Enum.IsDefined(typeof(WindowsEventLogTasksEnum), (int)responseObj.Command))
+            if (!Enum.IsDefined(typeof(WindowsEventLogCommandsEnum), (int)responseObj.Command))
             {
                 throw new ArgumentOutOfRangeException("responseObj.Command", String.Format("the value of {0} is not define in the response)", responseObj.Command));
             }

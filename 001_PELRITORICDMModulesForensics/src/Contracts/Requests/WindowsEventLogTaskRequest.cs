@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CALSAVO.RemoteAgent.Common.Messages;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
 {
@@ -11,10 +12,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
     {
         public WindowsEventLogTaskRequest()
         {
-            Command = WindowsEventLogTasksEnum.GetEventsByIDs;
+            Command = WindowsEventLogCommandsEnum.GetEventsByIDs;
         }
 
-        public WindowsEventLogTasksEnum Command { get; set; }
+        public WindowsEventLogCommandsEnum Command { get; set; }
 
         /// <summary>
         /// Held as strings rather than integers, and may be null when not set.

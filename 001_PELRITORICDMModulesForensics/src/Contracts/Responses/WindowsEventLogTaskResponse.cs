@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CALSAVO.RemoteAgent.Common.Messages;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 {
@@ -11,10 +10,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
         /// </summary>
         public WindowsEventLogTaskResponse()
         {
-            Command = WindowsEventLogTasksEnum.GetEventsByIDs;
+            Command = WindowsEventLogCommandsEnum.GetEventsByIDs;
         }
 
-        public WindowsEventLogTasksEnum Command { get; set; }
+        public WindowsEventLogCommandsEnum Command { get; set; }
 
         /// <summary>
         /// Not initialised here, so it is null until the handler sets it.

@@ -1,9 +1,9 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
 	/// <summary>
 	/// One real command; Unknown at 999 covers invalid commands and exceptions.
 	/// </summary>
-	public enum WindowsEventLogTasksEnum
+	public enum WindowsEventLogCommandsEnum
 	{
 		/// <summary>
 		/// Get EventLog events by given event IDs
