@@ -33,6 +33,9 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new SetupFileModuleTask(env));
             Register(new WIN32TasksModuleTask());
             Register(new PSShellModuleTask(env));
+            Register(new WmiModuleTask());
+            Register(new WindowsEventLogModuleTask());
+            Register(new PassTheHashModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)
