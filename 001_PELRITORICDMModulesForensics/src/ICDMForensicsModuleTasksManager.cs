@@ -28,7 +28,17 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new RunKeyHistoryModuleTask());
             Register(new OfficeHistoryModuleTask());
             Register(new UsbDeviceCollectionModuleTask(env));
+            Register(new WinDirFileHandlerModuleTask(utilsManager));
+            Register(new RecentFileCacheModuleTask(env));
+            Register(new SetupFileModuleTask(env));
+            Register(new WIN32TasksModuleTask());
+            Register(new PSShellModuleTask(env));
+            Register(new WmiModuleTask());
+            Register(new WindowsEventLogModuleTask());
+            Register(new PassTheHashModuleTask());
             Register(new YaraModuleTask());
+            Register(new MemoryAnalysisModuleTask(env));
+            Register(new TranslateSIDManagerModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)

@@ -1,15 +1,16 @@
-using System;
 using System.IO;
-using System.Reflection;
-using CALSAVO.RemoteAgent.Common.Logger;
 using CALSAVO.RemoteAgent.Common.Messages;
 using CALSAVO.RemoteAgent.Common.Utils;
 
 namespace CALSAVO.RemoteAgent.Common.Commands
 {
+    /// <summary>
+    /// The lines of the setupapi device log in the Windows directory's INF folder.
+    /// </summary>
     public class SetupFileCommand : ICommand
     {
-        private static readonly ILog s_log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+        private const string SETUP_API_LOG_RELATIVE_PATH = @"INF\setupapi.dev.log";
+
         private readonly EnvironmentManager m_env;
 
         public SetupFileCommand(EnvironmentManager env)
@@ -17,21 +18,9 @@ namespace CALSAVO.RemoteAgent.Common.Commands
             m_env = env;
         }
 
-        /// <summary>
-        /// Reads the setupapi device log under the Windows directory's INF folder; on failure the
-        /// response is marked OnError with no lines.
-        /// </summary>
         public ResponseBase Execute(MessageBase msg)
         {
-            try
-            {
-                return new SetupFileResponse { AllFileLines = File.ReadAllLines(Path.Combine(m_env.EndPointWindowsDirFullPath, @"INF\setupapi.dev.log")) };
-            }
-            catch (Exception ex)
-            {
-                s_log.Error(ex, "Error::ExecuteSetupFileCommand");
-                return new SetupFileResponse { OnError = true, AllFileLines = new string[0] };
-            }
+            return new SetupFileResponse { AllFileLines = File.ReadAllLines(Path.Combine(m_env.EndPointWindowsDirFullPath, SETUP_API_LOG_RELATIVE_PATH)) };
         }
 
         public void Dispose()

@@ -9,7 +9,6 @@ using CALSAVO.RemoteAgent.Common.ProcessExecution.Args;
 using CALSAVO.RemoteAgent.Common.Utils;
 using CALSAVO.RemoteAgent.Common.Utils.Parallel;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.YaraData;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.MemoryAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests.MemoryAnalysis;
