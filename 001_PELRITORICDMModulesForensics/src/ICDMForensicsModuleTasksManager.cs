@@ -23,6 +23,8 @@ namespace PELRITOR.ICDM.Modules.Forensics
             : base(msgMgr)
         {
             Register(new ProcessManagerModuleTask());
+            Register(new SessionManagerModuleTask());
+            Register(new ScreenShotManagerModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)

@@ -34,6 +34,8 @@ namespace CollectorHost
         public static string Run(string requestJson, string settingsFile)
         {
             StandInSettings.SettingsFile = settingsFile;
+            // The native wtsapi32 stand-in cannot read the settings file: it takes its folder from here.
+            Environment.SetEnvironmentVariable("WTSAPI32_DATA", StandInSettings.GetPath("WtsSessionsDataPath"));
             var collector = new Collector();
             var receiver = new IntercomReceiver();
             var provider = new InternalCommunicationObjectsProvider

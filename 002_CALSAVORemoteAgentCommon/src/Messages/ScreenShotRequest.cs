@@ -1,0 +1,6 @@
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    public class ScreenShotRequest : MessageBase
+    {
+    }
+}
