@@ -36,6 +36,8 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new WmiModuleTask());
             Register(new WindowsEventLogModuleTask());
             Register(new PassTheHashModuleTask());
+            Register(new SessionManagerModuleTask());
+            Register(new ScreenShotManagerModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)
