@@ -23,6 +23,9 @@ namespace PELRITOR.ICDM.Modules.Forensics
             : base(msgMgr)
         {
             Register(new ProcessManagerModuleTask());
+            Register(new Strings2ModuleTask(env));
+            Register(new ProcessInfoHandlerManagerModuleTask(env));
+            Register(new SystemInfoModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)

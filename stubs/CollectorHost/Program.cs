@@ -34,6 +34,8 @@ namespace CollectorHost
         public static string Run(string requestJson, string settingsFile)
         {
             StandInSettings.SettingsFile = settingsFile;
+            // The native QueryDosDevice stand-in reads its data folder from the environment.
+            Environment.SetEnvironmentVariable("DosDevicesPath", StandInSettings.GetPath("DosDevicesPath"));
             var collector = new Collector();
             var receiver = new IntercomReceiver();
             var provider = new InternalCommunicationObjectsProvider

@@ -53,9 +53,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
             // than returning null.
             ProcessInfoManagerResponse responseObj = (ProcessInfoManagerResponse)commandResponse;
 
-            // The response is checked against a different enum from the request, so a command can
-            // be valid going out but still be rejected coming back.
-            if (!Enum.IsDefined(typeof(ProcessInfoHandlerTasksEnum), (int)responseObj.Command))
+            if (!Enum.IsDefined(typeof(ProcessInfoHandlerCommandsEnum), (int)responseObj.Command))
             {
                 throw new ArgumentOutOfRangeException("responseObj.Command", String.Format("the value of {0} is not define in the response)", responseObj.Command));
             }

@@ -23,9 +23,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
         {
             Strings2TaskRequest moduleRequest = json.ToObject<Strings2TaskRequest>();
 
-            // Request and response are both checked against Strings2TasksEnum, so a value passes
+            // Request and response are both checked against Strings2CommandsEnum, so a value passes
             // going out only if it also passes coming back.
-            if (!Enum.IsDefined(typeof(Strings2TasksEnum), (int)moduleRequest.Command))
+            if (!Enum.IsDefined(typeof(Strings2CommandsEnum), (int)moduleRequest.Command))
             {
                 throw new ArgumentOutOfRangeException("moduleRequest.Command", String.Format("the value of {0} is not define in the request)", moduleRequest.Command));
             }
@@ -51,7 +51,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
             Strings2Response responseObj = (Strings2Response)commandResponse;
 
             // An undefined command in the response throws rather than being serialized.
-            if (!Enum.IsDefined(typeof(Strings2TasksEnum), (int)responseObj.Command))
+            if (!Enum.IsDefined(typeof(Strings2CommandsEnum), (int)responseObj.Command))
             {
                 throw new ArgumentOutOfRangeException("responseObj.Command", String.Format("the value of {0} is not define in the response)", responseObj.Command));
             }

@@ -1,3 +1,5 @@
+using CALSAVO.RemoteAgent.Common.Messages;
+
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
 {
     /// <summary>
@@ -7,10 +9,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
     {
         public ProcessInfoHandlerManagerTaskRequest()
         {
-            Command = ProcessInfoHandlerTasksEnum.FillInfo;
+            Command = ProcessInfoHandlerCommandsEnum.FillInfo;
         }
 
-        public ProcessInfoHandlerTasksEnum Command { get; set; }
+        public ProcessInfoHandlerCommandsEnum Command { get; set; }
 
         public string PID { get; set; }
 

@@ -1,3 +1,5 @@
+using CALSAVO.RemoteAgent.Common.Messages;
+
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
 {
     /// <summary>
@@ -7,10 +9,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
     {
         public Strings2TaskRequest()
         {
-            Command = Strings2TasksEnum.GetStringsFromProcess;
+            Command = Strings2CommandsEnum.GetStringsFromProcess;
         }
 
-        public Strings2TasksEnum Command { get; set; }
+        public Strings2CommandsEnum Command { get; set; }
 
         public int ProcessID { get; set; }
     }

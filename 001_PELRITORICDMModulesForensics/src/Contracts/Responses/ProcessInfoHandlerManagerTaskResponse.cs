@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests;
+using CALSAVO.RemoteAgent.Common.Messages;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 {
@@ -18,6 +18,6 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 
         public string PackageName { get; set; }
 
-        public ProcessInfoHandlerTasksEnum Command { get; set; }
+        public ProcessInfoHandlerCommandsEnum Command { get; set; }
     }
 }

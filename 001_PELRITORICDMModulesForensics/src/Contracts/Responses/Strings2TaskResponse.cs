@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests;
+using CALSAVO.RemoteAgent.Common.Messages;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
 {
@@ -10,6 +10,6 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses
     {
         public IEnumerable<string> Strings { get; set; }
 
-        public Strings2TasksEnum Command { get; set; }
+        public Strings2CommandsEnum Command { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings
             try
             {
                 var request = new Strings2Request();
-                request.Command = Strings2CommandsEnum.GetProcessStrings;
+                request.Command = Strings2CommandsEnum.GetStringsFromProcess;
                 request.ProcessID = pID;
                 var result = Strings2Helper.GetStringsFromProcess(m_memoryAnalysisManaged, request)
                     .Strings.ToArray();

@@ -1,9 +1,9 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
     /// <summary>
     /// Dispose frees resources held for string extraction after GetStringsFromProcess requests.
     /// </summary>
-    public enum Strings2TasksEnum
+    public enum Strings2CommandsEnum
     {
         GetStringsFromProcess = 0,
 

@@ -1,9 +1,9 @@
-namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Requests
+namespace CALSAVO.RemoteAgent.Common.Messages
 {
     /// <summary>
     /// Dispose frees what the asynchronous FillInfo acquired, so it is meant to follow FillInfo.
     /// </summary>
-    public enum ProcessInfoHandlerTasksEnum
+    public enum ProcessInfoHandlerCommandsEnum
     {
         /// <summary>
         /// Fill given info for a specific process.

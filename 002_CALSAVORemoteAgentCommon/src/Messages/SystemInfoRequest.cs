@@ -1,0 +1,7 @@
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    public class SystemInfoRequest : MessageBase
+    {
+        public SystemInfoCommandsEnum Command { get; set; }
+    }
+}

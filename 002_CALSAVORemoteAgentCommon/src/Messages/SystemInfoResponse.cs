@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CALSAVO.RemoteAgent.Common.Messages
+{
+    public class SystemInfoResponse : ResponseBase
+    {
+        public List<DosDevice> DosDevices { get; set; }
+    }
+}
