@@ -38,6 +38,9 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new PassTheHashModuleTask());
             Register(new SessionManagerModuleTask());
             Register(new ScreenShotManagerModuleTask());
+            Register(new Strings2ModuleTask(env));
+            Register(new ProcessInfoHandlerManagerModuleTask(env));
+            Register(new SystemInfoModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)
