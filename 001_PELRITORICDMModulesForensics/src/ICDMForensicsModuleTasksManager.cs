@@ -36,6 +36,11 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new WmiModuleTask());
             Register(new WindowsEventLogModuleTask());
             Register(new PassTheHashModuleTask());
+            Register(new SessionManagerModuleTask());
+            Register(new ScreenShotManagerModuleTask());
+            Register(new Strings2ModuleTask(env));
+            Register(new ProcessInfoHandlerManagerModuleTask(env));
+            Register(new SystemInfoModuleTask());
             Register(new YaraModuleTask());
             Register(new MemoryAnalysisModuleTask(env));
             Register(new TranslateSIDManagerModuleTask());

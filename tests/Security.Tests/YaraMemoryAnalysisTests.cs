@@ -81,6 +81,7 @@ namespace Security.Tests
 
                         JToken process = processes.Single(p => (string)p["PID"] == marked.Id.ToString());
                         Assert.Equal((int)AnalysisRankLevel.Level3, (int)process["RankLevel"]);
+                        Assert.StartsWith("S-1-22-1-", (string)process["Owner"]);
                         Assert.Equal("test marker", (string)process["YaraResult"]["AnalysisResults"].Single(r => (string)r["Name"] == "MarkerRule")["Description"]);
                         Assert.Contains(s_marker, process["YaraResult"]["Behaviour"].Select(b => (string)b));
                         Assert.Equal(new[] { winlogon, "120" }, process["YaraResult"]["ShellContent"].Select(b => (string)b));

@@ -30,7 +30,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.ModuleTasks
                 throw new InvalidOperationException("the process list could not be read");
             }
 
-            IProcessManager processManager = new ProcessManager();
+            IProcessManager processManager = new ProcessManager(m_env);
             processManager.FillProcessLoadedModulesAndOwner(processes);
             var processesByPID = CollectionHelper.ToDictionarySafe(processes, p => p.PID);
             processManager.FillProcessWithExtraInfo(processManager.GetProcessesInfo(), processes, processesByPID);

@@ -1,22 +1,29 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using CALSAVO.RemoteAgent.Common.Commands;
 using CALSAVO.RemoteAgent.Common.Logger;
 using CALSAVO.RemoteAgent.Common.Messages;
+using CALSAVO.RemoteAgent.Common.Utils;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.YaraData;
 
 namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis
 {
     /// <summary>
-    /// Adds to the listed processes what the running system tells of them: their loaded modules,
-    /// their main module's version details and start time, and their parent's name.
+    /// Adds to the listed processes what the running system tells of them: their loaded modules
+    /// and owner, their main module's version details and start time, and their parent's name.
     /// </summary>
     public class ProcessManager : IProcessManager
     {
         private static readonly ILog s_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private readonly EnvironmentManager m_env;
+
+        public ProcessManager(EnvironmentManager env)
+        {
+            m_env = env;
+        }
 
         public double WorkingSetFactor { get; set; } = 1;
 
@@ -29,8 +36,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis
         }
 
         /// <summary>
-        /// A process that cannot be opened keeps LoadedModules null. No owner is filled: nothing
-        /// here can tell a process's owner off Windows.
+        /// A process that cannot be opened keeps LoadedModules and Owner null. Owner is the
+        /// account of the owner's SID, or the SID when it names no account.
         /// </summary>
         public void FillProcessLoadedModulesAndOwner(IEnumerable<MemoryAnalysisProcessEntity> reportProcessList)
         {
@@ -38,9 +45,11 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis
             {
                 try
                 {
-                    using (Process process = Process.GetProcessById(int.Parse(entity.PID)))
+                    using (var command = new ProcessInfoHandlerManagerCommand(m_env))
                     {
-                        entity.LoadedModules = new HashSet<string>(process.Modules.Cast<ProcessModule>().Select(m => m.FileName), StringComparer.OrdinalIgnoreCase);
+                        var info = (ProcessInfoManagerResponse)command.Execute(new ProcessInfoHandlerRequest { Command = ProcessInfoHandlerCommandsEnum.FillInfo, PID = entity.PID });
+                        entity.LoadedModules = new HashSet<string>(info.LoadedModules, StringComparer.OrdinalIgnoreCase);
+                        entity.Owner = MemoryAnalysisHelper.TranslateSIDToCN(info.OwnerSID) ?? info.OwnerSID;
                     }
                 }
                 catch (Exception e)
