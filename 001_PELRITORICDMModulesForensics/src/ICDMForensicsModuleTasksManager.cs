@@ -41,6 +41,9 @@ namespace PELRITOR.ICDM.Modules.Forensics
             Register(new Strings2ModuleTask(env));
             Register(new ProcessInfoHandlerManagerModuleTask(env));
             Register(new SystemInfoModuleTask());
+            Register(new YaraModuleTask());
+            Register(new MemoryAnalysisModuleTask(env));
+            Register(new TranslateSIDManagerModuleTask());
         }
 
         private void Register(IICDMModuleTask moduleTask)

@@ -9,7 +9,6 @@ using CALSAVO.RemoteAgent.Common.ProcessExecution.Args;
 using CALSAVO.RemoteAgent.Common.Utils;
 using CALSAVO.RemoteAgent.Common.Utils.Parallel;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.YaraData;
-using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.MemoryAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests.MemoryAnalysis;
@@ -253,8 +252,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis
         public static Dictionary<AnalysisRankLevel, List<string>> ProcessRankingAlgorithm(IDictionary<string, MemoryAnalysisProcessEntity> processDict,
              MemoryAnalysisYaraConfig yaraRequestArgs)
         {
-            var processNamesToForceScan = new HashSet<string>(yaraRequestArgs.ProcessNamesToForceScan);
-            var processNamesToNotScan = new HashSet<string>(yaraRequestArgs.ProcessNamesToNotScan);
+            // A null or bad YARA configuration ranks with empty lists.
+            var processNamesToForceScan = new HashSet<string>(yaraRequestArgs?.ProcessNamesToForceScan ?? new string[0]);
+            var processNamesToNotScan = new HashSet<string>(yaraRequestArgs?.ProcessNamesToNotScan ?? new string[0]);
 
             var result = new Dictionary<AnalysisRankLevel, List<string>>();
             result[AnalysisRankLevel.NoLevel] = new List<string>();
