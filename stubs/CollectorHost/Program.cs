@@ -34,10 +34,12 @@ namespace CollectorHost
         public static string Run(string requestJson, string settingsFile)
         {
             StandInSettings.SettingsFile = settingsFile;
-            // The native wtsapi32 stand-in cannot read the settings file: it takes its folder from here.
-            Environment.SetEnvironmentVariable("WTSAPI32_DATA", StandInSettings.GetPath("WtsSessionsDataPath"));
-            // The native QueryDosDevice stand-in reads its data folder from the environment.
-            Environment.SetEnvironmentVariable("DosDevicesPath", StandInSettings.GetPath("DosDevicesPath"));
+            // The native stand-ins cannot read the settings file: they take their data folders from
+            // environment variables of the settings' names.
+            foreach (string key in new[] { "WtsSessionsDataPath", "DosDevicesPath" })
+            {
+                Environment.SetEnvironmentVariable(key, StandInSettings.GetPath(key));
+            }
             var collector = new Collector();
             var receiver = new IntercomReceiver();
             var provider = new InternalCommunicationObjectsProvider

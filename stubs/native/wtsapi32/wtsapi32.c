@@ -1,6 +1,6 @@
 /* Stand-in for wtsapi32.dll, the Terminal Services API: WTSEnumerateSessionsA,
  * WTSQuerySessionInformationA (WTSUserName only) and WTSFreeMemory. The sessions are the lines of
- * sessions.txt in the folder named by the environment variable WTSAPI32_DATA (the collector host
+ * sessions.txt in the folder named by the environment variable WtsSessionsDataPath (the collector host
  * sets it from the setting WtsSessionsDataPath): "ID STATION STATE [USER]", STATE being a
  * WTS_CONNECTSTATE_CLASS name less its "WTS" (Active, Disconnected, Listen ...). */
 #include <errno.h>
@@ -19,7 +19,7 @@ static const char *states[] = { "Active", "Connected", "ConnectQuery", "Shadow",
 
 static FILE *open_sessions(void)
 {
-    const char *folder = getenv("WTSAPI32_DATA");
+    const char *folder = getenv("WtsSessionsDataPath");
     char path[4096];
     if (folder == NULL)
     {
