@@ -27,12 +27,6 @@ namespace CALSAVO.RemoteAgent.Common.Commands
 
         private IntPtr m_processHandle;
 
-        [DllImport("kernel32", SetLastError = true)]
-        private static extern IntPtr OpenProcess(uint dwDesiredAccess, bool bInheritHandle, int dwProcessId);
-
-        [DllImport("kernel32", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
-
         [DllImport("kernel32", CharSet = CharSet.Unicode)]
         private static extern int GetPackageFullName(IntPtr hProcess, ref uint packageFullNameLength, StringBuilder packageFullName);
 
@@ -73,7 +67,7 @@ namespace CALSAVO.RemoteAgent.Common.Commands
                 res.LoadedModules = process.Modules.Cast<ProcessModule>().Select(m => m.FileName).ToList();
             }
 
-            m_processHandle = OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, pid);
+            m_processHandle = WindowsKernelUtils.OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, pid);
             if (m_processHandle == IntPtr.Zero)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "OpenProcess " + pid);
@@ -124,7 +118,7 @@ namespace CALSAVO.RemoteAgent.Common.Commands
             }
             finally
             {
-                CloseHandle(token);
+                WindowsKernelUtils.CloseHandle(token);
             }
         }
 
@@ -132,7 +126,7 @@ namespace CALSAVO.RemoteAgent.Common.Commands
         {
             if (m_processHandle != IntPtr.Zero)
             {
-                CloseHandle(m_processHandle);
+                WindowsKernelUtils.CloseHandle(m_processHandle);
                 m_processHandle = IntPtr.Zero;
             }
         }

@@ -31,16 +31,10 @@ namespace CALSAVO.RemoteAgent.Common.Utils
         }
 
         [DllImport("kernel32", SetLastError = true)]
-        private static extern IntPtr OpenProcess(uint dwDesiredAccess, bool bInheritHandle, int dwProcessId);
-
-        [DllImport("kernel32", SetLastError = true)]
         private static extern IntPtr VirtualQueryEx(IntPtr hProcess, IntPtr lpAddress, out MEMORY_BASIC_INFORMATION lpBuffer, IntPtr dwLength);
 
         [DllImport("kernel32", SetLastError = true)]
         private static extern bool ReadProcessMemory(IntPtr hProcess, IntPtr lpBaseAddress, byte[] lpBuffer, IntPtr nSize, out IntPtr lpNumberOfBytesRead);
-
-        [DllImport("kernel32", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
 
         public MemoryAnalysisManaged(EnvironmentManager env)
         {
@@ -52,7 +46,7 @@ namespace CALSAVO.RemoteAgent.Common.Utils
         /// </summary>
         public IEnumerable<byte[]> ReadMemoryRegions(int pid)
         {
-            IntPtr process = OpenProcess(PROCESS_QUERY_INFORMATION | PROCESS_VM_READ, false, pid);
+            IntPtr process = WindowsKernelUtils.OpenProcess(PROCESS_QUERY_INFORMATION | PROCESS_VM_READ, false, pid);
             if (process == IntPtr.Zero)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "OpenProcess " + pid);
@@ -78,7 +72,7 @@ namespace CALSAVO.RemoteAgent.Common.Utils
             }
             finally
             {
-                CloseHandle(process);
+                WindowsKernelUtils.CloseHandle(process);
             }
         }
 
