@@ -14,10 +14,10 @@ namespace Security.Tests
         private const int Timeout = 10000;
 
         /// <summary>
-        /// Connects a ClientMessageManager to a server that sends back what it receives; returns the
+        /// Connects a ClientMessageManager to a new server and hands test both ends and the client's
         /// decoded replies.
         /// </summary>
-        private static MessageBase[] Echo(params MessageBase[] messages)
+        private static void Connected(Action<ServerFragmentManager, ClientMessageManager, BlockingCollection<MessageBase>> test)
         {
             string pipeName = "security-test-" + Guid.NewGuid().ToString("N");
             Task<ServerFragmentManager> serverStart = Task.Run(() => new ServerFragmentManager(pipeName));
@@ -29,14 +29,27 @@ namespace Security.Tests
                 Assert.True(serverStart.Wait(Timeout));
                 using (ServerFragmentManager server = serverStart.Result)
                 {
-                    server.DataReceived += (s, e) => server.Send(e.Data);
-                    foreach (MessageBase message in messages)
-                    {
-                        client.SendData(message);
-                    }
-                    return messages.Select(m => replies.TryTake(out MessageBase reply, Timeout) ? reply : null).ToArray();
+                    test(server, client, replies);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sends the messages to a server that sends back what it receives; returns the decoded replies.
+        /// </summary>
+        private static MessageBase[] Echo(params MessageBase[] messages)
+        {
+            MessageBase[] echoed = null;
+            Connected((server, client, replies) =>
+            {
+                server.DataReceived += (s, e) => server.Send(e.Data);
+                foreach (MessageBase message in messages)
+                {
+                    client.SendData(message);
+                }
+                echoed = messages.Select(m => replies.TryTake(out MessageBase reply, Timeout) ? reply : null).ToArray();
+            });
+            return echoed;
         }
 
         [Fact]
@@ -63,6 +76,21 @@ namespace Security.Tests
             var reply = Assert.IsType<FileInfoRequest>(Echo(new FileInfoRequest { LocalFilesPaths = paths }).Single());
 
             Assert.Equal(paths, reply.LocalFilesPaths);
+        }
+
+        [Fact]
+        public void ServerThatSendsFirstReachesTheClient()
+        {
+            for (long round = 0; round < 5; round++)
+            {
+                Connected((server, client, replies) =>
+                {
+                    server.Send(new MessageFactory(null).SerializeMessage(new ProcessManagerRequest { RequestID = round }));
+
+                    Assert.True(replies.TryTake(out MessageBase reply, Timeout));
+                    Assert.Equal(round, reply.RequestID);
+                });
+            }
         }
 
         [Fact]

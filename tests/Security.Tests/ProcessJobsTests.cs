@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -17,6 +18,8 @@ namespace Security.Tests
             var info = new ProcessStartInfo("/bin/sh", "-c \"read x; : " + Marker + "\"") { UseShellExecute = false, RedirectStandardInput = true };
             using (Process shell = Process.Start(info))
             {
+                // Once the shell runs, the loader has mapped its libraries.
+                SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + shell.Id + "/maps").Contains("libc.so.6"), 10000);
                 try { test(shell); }
                 finally { shell.Kill(); shell.WaitForExit(); }
             }
@@ -46,7 +49,7 @@ namespace Security.Tests
                     JArray jobs = (JArray)env.Run(TestEnvironment.Request("ProcessInfoHandlerManager", "{\"PID\":\"" + shell.Id + "\",\"FullPackageNameGatherSupport\":true}",
                         "ProcessInfoHandlerManager", "{\"Command\":5}"))["Batch"][0]["Job"];
 
-                    Assert.Contains(shell.MainModule.FileName, jobs[0]["Data"]["LoadedModules"].Values<string>());
+                    Assert.Contains("libc.so.6", jobs[0]["Data"]["LoadedModules"].Values<string>());
                     Assert.Matches(@"^S-1-22-1-\d+$", (string)jobs[0]["Data"]["OwnerSID"]);
                     Assert.Null((string)jobs[0]["Data"]["PackageFullName"]);
                     Assert.Contains("not define", (string)jobs[1]["ErrorMessage"]);

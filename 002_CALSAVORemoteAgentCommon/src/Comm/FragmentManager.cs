@@ -23,17 +23,20 @@ namespace CALSAVO.RemoteAgent.Common.Comm
         private readonly object m_sendLock = new object();
         private readonly MemoryStream m_fragmentBuffer = new MemoryStream();
         private byte[] m_key;
+        private readonly ManualResetEvent m_keyReceived = new ManualResetEvent(false);
         private Thread m_readThread;
 
         public event EventHandler<DataReceivedArgs> DataReceived;
 
         /// <summary>
-        /// Starts the reading thread, which takes the other end's public key when it connects.
+        /// Starts the reading thread, which takes the other end's public key when it connects, and
+        /// returns once that key is in, so that data may be sent at once.
         /// </summary>
         public virtual bool Connect(int timeout)
         {
+            m_keyReceived.Reset();
             StartReading();
-            return m_pipeStream.Connect(timeout);
+            return m_pipeStream.Connect(timeout) && m_keyReceived.WaitOne(timeout);
         }
 
         public void Send(byte[] data)
@@ -90,6 +93,7 @@ namespace CALSAVO.RemoteAgent.Common.Comm
             if (block[0] == PipeManager.KeyBlock)
             {
                 m_key = m_cryptAlg.DeriveKeyMaterial(payload);
+                m_keyReceived.Set();
                 return;
             }
             byte[] fragment = Decrypt(payload);

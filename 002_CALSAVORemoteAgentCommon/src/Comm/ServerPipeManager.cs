@@ -57,7 +57,7 @@ namespace CALSAVO.RemoteAgent.Common.Comm
         }
 
         /// <summary>
-        /// Drops the current client, if there is one, and waits for the next.
+        /// Drops the current client, if there is one; Connect then waits for the next.
         /// </summary>
         public void RefreshConnection()
         {
@@ -66,11 +66,10 @@ namespace CALSAVO.RemoteAgent.Common.Comm
             {
                 ((NamedPipeServerStream)m_pipe).Disconnect();
             }
-            Connect(Constants.ClientPipeConnectTimeout);
         }
 
         /// <summary>
-        /// Between clients the read waits until Connect or RefreshConnection brings the next one.
+        /// Between clients the read waits until Connect brings the next one.
         /// </summary>
         public override byte[] Read()
         {

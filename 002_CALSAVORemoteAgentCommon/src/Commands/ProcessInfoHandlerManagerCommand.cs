@@ -64,7 +64,7 @@ namespace CALSAVO.RemoteAgent.Common.Commands
             int pid = int.Parse(req.PID);
             using (Process process = Process.GetProcessById(pid))
             {
-                res.LoadedModules = process.Modules.Cast<ProcessModule>().Select(m => m.FileName).ToList();
+                res.LoadedModules = process.Modules.Cast<ProcessModule>().Select(m => m.ModuleName).ToList();
             }
 
             m_processHandle = WindowsKernelUtils.OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, pid);

@@ -37,6 +37,7 @@ namespace CALSAVO.RemoteAgent.Common.Utils
             // mix with the new session's data.
             CleanFragmentBuffer();
             m_srvPipe.RefreshConnection();
+            Connect(Constants.ClientPipeConnectTimeout);
         }
 
         public bool IsConnected
