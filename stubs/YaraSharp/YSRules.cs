@@ -1,76 +1,57 @@
 // Stand-in for YaraSharp (the .NET wrapper of libyara), which is not served here: the compiler side.
-// Only what YaraCompiler calls. A rule text is read for just its rule names, their meta
-// (key = "text" / number / true / false) and their literal text strings ($name = "text");
-// conditions, tags, hex strings, regular expressions and modifiers are not evaluated.
+// Only what YaraCompiler and YaraCommands call. Debian's libyara compiles the rule text, through the
+// shim stubs/native/yarashim (libyarashim.so); its errors and warnings come back in YSReport.
 using System;
 using System.Collections.Generic;
-using System.Text;
-using System.Text.RegularExpressions;
+using System.Runtime.InteropServices;
 
 namespace YaraSharp
 {
     public class YSCompiler : IDisposable
     {
-        static readonly Regex s_rule = new Regex(@"\brule\s+(\w+)[^{]*\{");
-        static readonly Regex s_meta = new Regex(@"\bmeta\s*:(.*?)(?=\bstrings\s*:|\bcondition\s*:|$)", RegexOptions.Singleline);
-        static readonly Regex s_metaItem = new Regex(@"(\w+)\s*=\s*(?:""((?:[^""\\]|\\.)*)""|(-?\d+)|(true|false))");
-        static readonly Regex s_strings = new Regex(@"\bstrings\s*:(.*?)(?=\bcondition\s*:|$)", RegexOptions.Singleline);
-        static readonly Regex s_stringItem = new Regex(@"(\$\w*)\s*=\s*""((?:[^""\\]|\\.)*)""");
+        internal const string Shim = "yarashim";
 
-        readonly List<YSRule> m_rules = new List<YSRule>();
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void MessageFunc(int level, int line, string message);
+
+        [DllImport(Shim)] static extern IntPtr yarashim_compiler_create();
+        [DllImport(Shim)] static extern void yarashim_compiler_destroy(IntPtr compiler);
+        [DllImport(Shim)] static extern int yarashim_define_integer(IntPtr compiler, string name, long value);
+        [DllImport(Shim)] static extern int yarashim_define_float(IntPtr compiler, string name, double value);
+        [DllImport(Shim)] static extern int yarashim_define_boolean(IntPtr compiler, string name, int value);
+        [DllImport(Shim)] static extern int yarashim_define_string(IntPtr compiler, string name, string value);
+        [DllImport(Shim)] static extern int yarashim_compiler_add(IntPtr compiler, string rules, MessageFunc report);
+        [DllImport(Shim)] static extern IntPtr yarashim_compiler_get_rules(IntPtr compiler);
+
+        const int YARA_ERROR_LEVEL_ERROR = 0;
+
+        IntPtr m_compiler;
         readonly YSReport m_errors = new YSReport();
+        readonly YSReport m_warnings = new YSReport();
 
+        /// <summary>Each external variable is defined by its type: integer, float, boolean, or else its text.</summary>
         public YSCompiler(Dictionary<string, object> externalVariables)
         {
+            m_compiler = yarashim_compiler_create();
+            foreach (var variable in externalVariables ?? new Dictionary<string, object>())
+            {
+                object value = variable.Value;
+                int error = value is bool ? yarashim_define_boolean(m_compiler, variable.Key, (bool)value ? 1 : 0)
+                    : value is int || value is long ? yarashim_define_integer(m_compiler, variable.Key, Convert.ToInt64(value))
+                    : value is float || value is double ? yarashim_define_float(m_compiler, variable.Key, Convert.ToDouble(value))
+                    : yarashim_define_string(m_compiler, variable.Key, Convert.ToString(value));
+                if (error != 0)
+                    m_errors.Add(variable.Key, "libyara error " + error);
+            }
         }
 
+        /// <summary>The external variables are those given to the constructor.</summary>
         public bool TryAddRules(string rules, Dictionary<string, object> externalVariables)
         {
-            MatchCollection heads = s_rule.Matches(rules ?? string.Empty);
-            if (heads.Count == 0)
-            {
-                m_errors.Add("rules", "no rule found");
-            }
-            for (int i = 0; i < heads.Count; i++)
-            {
-                int end = i + 1 < heads.Count ? heads[i + 1].Index : rules.Length;
-                string body = rules.Substring(heads[i].Index + heads[i].Length, end - heads[i].Index - heads[i].Length);
-                var rule = new YSRule { Identifier = heads[i].Groups[1].Value };
-                foreach (Match item in s_metaItem.Matches(s_meta.Match(body).Groups[1].Value))
-                {
-                    rule.Meta[item.Groups[1].Value] = item.Groups[2].Success ? Encoding.UTF8.GetString(Unescape(item.Groups[2].Value))
-                        : item.Groups[3].Success ? (object)long.Parse(item.Groups[3].Value) : bool.Parse(item.Groups[4].Value);
-                }
-                foreach (Match item in s_stringItem.Matches(s_strings.Match(body).Groups[1].Value))
-                {
-                    rule.Strings.Add(new KeyValuePair<string, byte[]>(item.Groups[1].Value, Unescape(item.Groups[2].Value)));
-                }
-                m_rules.Add(rule);
-            }
+            MessageFunc report = (level, line, message) => (level == YARA_ERROR_LEVEL_ERROR ? m_errors : m_warnings).Add("line " + line, message);
+            yarashim_compiler_add(m_compiler, rules ?? string.Empty, report);
+            GC.KeepAlive(report);
             return m_errors.IsEmpty();
-        }
-
-        /// <summary>The bytes of a literal: \" \\ \n \r \t and \xHH escapes, other text as UTF-8.</summary>
-        static byte[] Unescape(string text)
-        {
-            var bytes = new List<byte>();
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] != '\\' || i + 1 == text.Length)
-                {
-                    bytes.AddRange(Encoding.UTF8.GetBytes(text[i].ToString()));
-                }
-                else if (text[++i] == 'x' && i + 2 < text.Length)
-                {
-                    bytes.Add(Convert.ToByte(text.Substring(i + 1, 2), 16));
-                    i += 2;
-                }
-                else
-                {
-                    bytes.Add((byte)(text[i] == 'n' ? '\n' : text[i] == 'r' ? '\r' : text[i] == 't' ? '\t' : text[i]));
-                }
-            }
-            return bytes.ToArray();
         }
 
         public YSReport GetErrors()
@@ -78,19 +59,24 @@ namespace YaraSharp
             return m_errors;
         }
 
-        /// <summary>Nothing is checked that could warn, so there are never warnings.</summary>
         public YSReport GetWarnings()
         {
-            return new YSReport();
+            return m_warnings;
         }
 
         public YSRules GetRules()
         {
-            return new YSRules(m_rules);
+            IntPtr rules = yarashim_compiler_get_rules(m_compiler);
+            if (rules == IntPtr.Zero)
+                throw new InvalidOperationException("the compiler holds errors");
+            return new YSRules(rules);
         }
 
         public void Dispose()
         {
+            if (m_compiler != IntPtr.Zero)
+                yarashim_compiler_destroy(m_compiler);
+            m_compiler = IntPtr.Zero;
         }
     }
 
@@ -121,18 +107,23 @@ namespace YaraSharp
         }
     }
 
+    /// <summary>libyara's compiled rules.</summary>
     public class YSRules : IDisposable
     {
-        internal YSRules(List<YSRule> rules)
+        [DllImport(YSCompiler.Shim)] static extern void yarashim_rules_destroy(IntPtr rules);
+
+        internal YSRules(IntPtr rules)
         {
-            Rules = rules;
+            Handle = rules;
         }
 
-        internal List<YSRule> Rules { get; private set; }
+        internal IntPtr Handle { get; private set; }
 
         public void Dispose()
         {
-            Rules = new List<YSRule>();
+            if (Handle != IntPtr.Zero)
+                yarashim_rules_destroy(Handle);
+            Handle = IntPtr.Zero;
         }
     }
 
@@ -141,11 +132,9 @@ namespace YaraSharp
         public string Identifier { get; internal set; }
 
         public Dictionary<string, object> Meta { get; } = new Dictionary<string, object>();
-
-        internal List<KeyValuePair<string, byte[]>> Strings { get; } = new List<KeyValuePair<string, byte[]>>();
     }
 
-    /// <summary>No libyara context is needed here.</summary>
+    /// <summary>libyara is initialised once, when the shim is loaded, so the context holds nothing.</summary>
     public class YSContext : IDisposable
     {
         public void Dispose()

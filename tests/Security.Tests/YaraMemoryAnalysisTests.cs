@@ -16,16 +16,27 @@ namespace Security.Tests
 {
     public class YaraMemoryAnalysisTests
     {
+        // A sleeping child holds both strings in its environment, and s_digits also as UTF-16: each
+        // digit is an argument of its own, and the arguments lie one after another, each ended by a NUL.
         static readonly string s_marker = "yara-marker-" + Guid.NewGuid().ToString("N");
-        static readonly string s_rule = "rule MarkerRule { meta: description = \"test marker\" score = 5 strings: $a = \"" + s_marker + "\" condition: $a }";
+        static readonly string s_digits = string.Concat(Guid.NewGuid().ToByteArray().Select(b => (char)('0' + b % 10)));
+        static readonly string s_rules = "rule Both { meta: description = \"a and b\" score = 5 strings: $a = \"" + s_marker + "\" $b = \"" + s_digits + "\" condition: $a and $b }\n"
+            + "rule NotB { strings: $a = \"" + s_marker + "\" $b = \"" + s_digits + "\" condition: $a and not $b }\n"
+            + "rule Hex { meta: kind = \"hex\" strings: $h = { " + string.Join(" ", s_marker.Select((c, i) => i == 4 ? "??" : ((int)c).ToString("X2"))) + " } condition: $h }\n"
+            + "rule Wide { meta: kind = \"wide\" strings: $w = \"" + s_digits + "\" wide condition: $w }";
 
-        /// <summary>A sleeping child process, holding the marker in its environment when asked to.</summary>
-        static Process StartSleep(bool holdsMarker, string program = "sleep")
+        /// <summary>A sleeping child process, holding the strings when asked to, and loading preload when given.</summary>
+        static Process StartSleep(bool holdsStrings, string program = "sleep", string preload = null)
         {
-            var info = new ProcessStartInfo(program, "120") { UseShellExecute = false };
-            if (holdsMarker)
+            var info = new ProcessStartInfo(program, holdsStrings ? "120 " + string.Join(" ", s_digits.ToCharArray()) : "120") { UseShellExecute = false };
+            if (holdsStrings)
             {
                 info.EnvironmentVariables["YARA_TEST_MARKER"] = s_marker;
+                info.EnvironmentVariables["YARA_TEST_DIGITS"] = s_digits;
+            }
+            if (preload != null)
+            {
+                info.EnvironmentVariables["LD_PRELOAD"] = preload;
             }
             return Process.Start(info);
         }
@@ -36,7 +47,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void YaraMatchesTheRuleStringInTheProcessHoldingIt()
+        public void YaraMatchesTheRulesWhoseConditionsTheProcessMeets()
         {
             using (var env = new TestEnvironment())
             using (Process marked = StartSleep(true))
@@ -44,17 +55,20 @@ namespace Security.Tests
             {
                 try
                 {
-                    string start = JsonConvert.SerializeObject(new { Command = 0, YaraConfig = new { BehaviorRules = s_rule, DBRules = s_rule, DeceptionRules = s_rule, DeceptionElement = "x" } });
-                    string empty = JsonConvert.SerializeObject(new { Command = 0, YaraConfig = new { BehaviorRules = "", DBRules = s_rule, DeceptionRules = s_rule, DeceptionElement = "x" } });
-                    JArray jobs = (JArray)env.Run(TestEnvironment.Request("Yara", empty, "Yara", start, "Yara", Match(2, marked.Id),
+                    string start = JsonConvert.SerializeObject(new { Command = 0, YaraConfig = new { BehaviorRules = s_rules, DBRules = s_rules, DeceptionRules = s_rules, DeceptionElement = "x" } });
+                    string empty = JsonConvert.SerializeObject(new { Command = 0, YaraConfig = new { BehaviorRules = "", DBRules = s_rules, DeceptionRules = s_rules, DeceptionElement = "x" } });
+                    string syntaxError = JsonConvert.SerializeObject(new { Command = 0, YaraConfig = new { BehaviorRules = s_rules, DBRules = "rule Broken { condition: $a and }", DeceptionRules = s_rules, DeceptionElement = "x" } });
+                    JArray jobs = (JArray)env.Run(TestEnvironment.Request("Yara", empty, "Yara", syntaxError, "Yara", start, "Yara", Match(2, marked.Id),
                         "Yara", Match(2, plain.Id), "Yara", "{\"Command\":1}"))["Batch"][0]["Job"];
 
                     Assert.False((bool)jobs[0]["Data"]["Success"]);
-                    Assert.True((bool)jobs[1]["Data"]["Success"]);
-                    Assert.Equal(new[] { "MarkerRule [description=\"test marker\",score=\"5\"]", s_marker },
-                        jobs[2]["Data"]["Matches"].Select(m => (string)m).Distinct());
-                    Assert.Empty(jobs[3]["Data"]["Matches"]);
-                    Assert.True((bool)jobs[4]["Data"]["Success"]);
+                    Assert.False((bool)jobs[1]["Data"]["Success"]);
+                    Assert.True((bool)jobs[2]["Data"]["Success"]);
+                    string[] matches = jobs[3]["Data"]["Matches"].Select(m => (string)m).ToArray();
+                    Assert.Equal(new[] { "Both [description=\"a and b\",score=\"5\"]", "Hex [kind=\"hex\"]", "Wide [kind=\"wide\"]" }, matches.Where(m => m.Contains(" [")));
+                    Assert.Equal(new[] { s_digits, s_marker }, matches.Where(m => !m.Contains(" [")).Distinct().OrderBy(m => m, StringComparer.Ordinal));
+                    Assert.Empty(jobs[4]["Data"]["Matches"]);
+                    Assert.True((bool)jobs[5]["Data"]["Success"]);
                 }
                 finally
                 {
@@ -65,30 +79,37 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void MemoryAnalysisReturnsTheRankedProcessWithItsYaraResultOnce()
+        public void MemoryAnalysisReturnsTheRankedProcessesWithTheirYaraResultsOnce()
         {
             using (var env = new TestEnvironment())
             {
-                // A low-risk name ranks Level3, scanned by its own pass and not by the unranked one.
+                // A low-risk name ranks Level3, scanned by its own pass and not by the unranked one;
+                // a process that loaded a module named python3.dll ranks Level1.
                 string winlogon = Path.Combine(env.Folder, "winlogon.exe");
                 File.Copy("/bin/sleep", winlogon);
+                string python = Path.Combine(env.Folder, "python3.dll");
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libwtsapi32.so"), python);
                 using (Process marked = StartSleep(true, winlogon))
+                using (Process pythonUser = StartSleep(false, "sleep", python))
                 {
                     try
                     {
-                        string config = YaraConfigHelper.GetYaraConfigurationBase64(new MemoryAnalysisYaraConfig { BehaviorRules = s_rule, DBRules = s_rule });
+                        string config = YaraConfigHelper.GetYaraConfigurationBase64(new MemoryAnalysisYaraConfig { BehaviorRules = s_rules, DBRules = s_rules });
                         JToken processes = env.Run(TestEnvironment.Request("MemoryAnalysis", JsonConvert.SerializeObject(new { YaraConfigBase64 = config })))["Batch"][0]["Job"][0]["Data"]["ProcessesInfo"];
 
                         JToken process = processes.Single(p => (string)p["PID"] == marked.Id.ToString());
                         Assert.Equal((int)AnalysisRankLevel.Level3, (int)process["RankLevel"]);
                         Assert.StartsWith("S-1-22-1-", (string)process["Owner"]);
-                        Assert.Equal("test marker", (string)process["YaraResult"]["AnalysisResults"].Single(r => (string)r["Name"] == "MarkerRule")["Description"]);
+                        Assert.Equal(new[] { "Both", "Hex", "Wide" }, process["YaraResult"]["AnalysisResults"].Select(r => (string)r["Name"]));
+                        Assert.Equal("a and b", (string)process["YaraResult"]["AnalysisResults"][0]["Description"]);
                         Assert.Contains(s_marker, process["YaraResult"]["Behaviour"].Select(b => (string)b));
-                        Assert.Equal(new[] { winlogon, "120" }, process["YaraResult"]["ShellContent"].Select(b => (string)b));
+                        Assert.Equal(new[] { winlogon, "120" }.Concat(s_digits.Select(c => c.ToString())), process["YaraResult"]["ShellContent"].Select(b => (string)b));
+                        Assert.Equal((int)AnalysisRankLevel.Level1, (int)processes.Single(p => (string)p["PID"] == pythonUser.Id.ToString())["RankLevel"]);
                     }
                     finally
                     {
                         marked.Kill();
+                        pythonUser.Kill();
                     }
                 }
             }
