@@ -7,10 +7,6 @@ namespace CALSAVO.RemoteAgent.Common.Messages
     /// </summary>
     public class FileVersionInfoWrapper
     {
-        public FileVersionInfoWrapper()
-        {
-        }
-
         public FileVersionInfoWrapper(FileVersionInfo info)
         {
             FileName = info.FileName;

@@ -5,8 +5,5 @@ namespace CALSAVO.RemoteAgent.Common.Messages
     /// </summary>
     public interface IProcExecResponse
     {
-        int ExitCode { get; }
-        string Error { get; }
-        string Output { get; }
     }
 }

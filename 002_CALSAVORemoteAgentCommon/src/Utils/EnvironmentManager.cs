@@ -13,11 +13,6 @@ namespace CALSAVO.RemoteAgent.Common.Utils
     {
         public const string SETTINGS_FILE_NAME = "Security.settings";
 
-        public EnvironmentManager(IInternalCommunicationObjectsProvider intercomObjProvider)
-            : this(intercomObjProvider, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SETTINGS_FILE_NAME))
-        {
-        }
-
         public EnvironmentManager(IInternalCommunicationObjectsProvider intercomObjProvider, string settingsFile)
         {
             IntercomObjProvider = intercomObjProvider;
