@@ -162,10 +162,13 @@ namespace Security.Tests
         [Fact]
         public void UsbDeviceCollectionReturnsUsbstorDeviceWithFirstConnection()
         {
-            string device = "Disk&Ven_" + s_name + "&Prod_Stick&Rev_1.00", serial = "4C53" + s_name.Substring(12), usb = @"SYSTEM\CurrentControlSet\Enum\USB\VID_0781&PID_" + s_name.Substring(12, 4);
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\USBSTOR\" + device + @"\" + serial + "&0"))
+            string device = "Disk&Ven_" + s_name + "&Prod_Stick&Rev_1.00", serial = "4C53" + s_name.Substring(12), serial2 = "4C54" + s_name.Substring(12), usb = @"SYSTEM\CurrentControlSet\Enum\USB\VID_0781&PID_" + s_name.Substring(12, 4);
+            foreach (string instance in new[] { serial, serial2 })
             {
-                key.SetValue("FriendlyName", "Stick USB Device");
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\USBSTOR\" + device + @"\" + instance + "&0"))
+                {
+                    key.SetValue("FriendlyName", "Stick USB Device");
+                }
             }
             Registry.LocalMachine.CreateSubKey(usb + @"\" + serial).Close();
             try
@@ -182,8 +185,10 @@ namespace Security.Tests
 
                     JArray jobs = RunJobs(env, "UsbDeviceCollection", new { TimeOutSeconds = 30 });
 
-                    JToken found = jobs[0]["Data"]["UsbDeviceResults"].Single(d => string.Equals((string)d["Vendor"], s_name, StringComparison.OrdinalIgnoreCase));
-                    Assert.Equal(serial, (string)found["Serial"], StringComparer.OrdinalIgnoreCase);
+                    // One device per instance of the model, each with its own serial.
+                    JToken[] mine = jobs[0]["Data"]["UsbDeviceResults"].Where(d => string.Equals((string)d["Vendor"], s_name, StringComparison.OrdinalIgnoreCase)).ToArray();
+                    Assert.Equal(new[] { serial, serial2 }, mine.Select(d => (string)d["Serial"]).OrderBy(s => s, StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
+                    JToken found = mine.Single(d => string.Equals((string)d["Serial"], serial, StringComparison.OrdinalIgnoreCase));
                     Assert.Equal("2021/02/03 04:05:06", (string)found["FirstConnectionTime"]);
                     Assert.Equal("Stick USB Device", (string)found["DriveName"]);
                     Assert.Equal("0781", (string)found["VID"]);

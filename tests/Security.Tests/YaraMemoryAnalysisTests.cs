@@ -9,6 +9,7 @@ using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests.MemoryAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.YaraData;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessAnalysis;
+using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings;
 using PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalysis;
 using Xunit;
 
@@ -130,6 +131,7 @@ namespace Security.Tests
                 new MemoryAnalysisProcessEntity("winlogon.exe", "17", "1", "", "", "1000"),
                 new MemoryAnalysisProcessEntity("svchost.exe", "18", "1", "", "", "1000"),
                 new MemoryAnalysisProcessEntity("host.exe", "19", "1", "", "", "50000000") { LoadedModules = new HashSet<string> { @"C:\x\System.Management.Automation.dll" } },
+                new MemoryAnalysisProcessEntity("spoolsv.exe", "20", "1", "", "", "1000"),
             }.ToDictionary(p => p.PID);
             var config = new MemoryAnalysisYaraConfig { ProcessNamesToForceScan = new[] { "forced" }, ProcessNamesToNotScan = new[] { "skipped.exe" } };
 
@@ -140,8 +142,19 @@ namespace Security.Tests
             Assert.Equal(new[] { "17" }, ranked[AnalysisRankLevel.Level3]);
             Assert.Equal(new[] { "14" }, ranked[AnalysisRankLevel.Level4]);
             Assert.Equal(new[] { "13" }, ranked[AnalysisRankLevel.Conhost]);
-            Assert.Equal(new[] { "16", "18" }, ranked[AnalysisRankLevel.NoLevel]);
+            Assert.Equal(new[] { "16", "18", "20" }, ranked[AnalysisRankLevel.NoLevel]);
             Assert.Contains("12", MemoryAnalysisHelper.ProcessRankingAlgorithm(processes, null)[AnalysisRankLevel.Level4]);
+        }
+
+        [Fact]
+        public void ConhostFilterKeepsEachPromptWithItsLongNeighbouringLinesOnce()
+        {
+            string[] lines = Enumerable.Range(1, 3).Select(n => "long" + n + " " + string.Concat(Enumerable.Range(0, 40).Select(i => "f" + i + ".txt "))).ToArray();
+            string[] content = { @"C:\Users\me>dir", lines[0], lines[1], lines[2], @"C:\Users\me>cd x", @"C:\Users\me\x>" };
+
+            List<string> filtered = new FilterShellContentConhost().GetContentFiltered(content);
+
+            Assert.Equal(new[] { "\n" + content[0] + "\n" + string.Join("\n", lines), lines[2] + "\n" + content[4] + "\n", "\n" + content[5] + "\n" }, filtered);
         }
 
         [Fact]

@@ -139,7 +139,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis
 
                             // only update when parent is NOT csrss and has not been updated
                             if (!ProcessListHelper.NormalizeProcessName(parentProcess.ProcessName)
-                                .Equals(NORMALIZED_CSRSS, StringComparison.CurrentCultureIgnoreCase))
+                                .Equals(NORMALIZED_CSRSS, StringComparison.CurrentCultureIgnoreCase)
+                                && !fallBackRemainigItemsByProcessID[parentProcess.PID])
                             {
                                 //update parent, current state
                                 processesToUpdate[parentProcess.PID].IsCreator = true;

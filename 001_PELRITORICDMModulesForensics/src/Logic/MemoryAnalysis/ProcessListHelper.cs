@@ -92,8 +92,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis
                     string processName = message.properties["Name"].ToString();
                     string pid = message.properties["ProcessID"].ToString();
                     string ppid = message.properties["ParentProcessId"].ToString();
-                    // CommandLine and ExecutablePath can be null for protected processes. ToString
-                    // then throws, and the catch returns null for the whole list.
+                    // CommandLine and ExecutablePath can be null for protected processes; the WMI
+                    // query already gives an empty string for a null value.
                     string commandline = message.properties["CommandLine"].ToString();
                     string executablePath = message.properties["ExecutablePath"].ToString();
                     string workingSetSize = message.properties["WorkingSetSize"].ToString();

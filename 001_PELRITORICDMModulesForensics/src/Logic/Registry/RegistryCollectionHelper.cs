@@ -108,8 +108,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
                             Version = match.Groups[3].Value
                         };
                         
-                        //Get UsbDevice Serial
-                        usbDevice.Serial = GetSerialForUSBDevice(timeoutCancellationToken, usbDevice.USBSTOR_FullName);
+                        //Get UsbDevice Serial: each result is one instance subkey of the device key,
+                        //named after its serial
+                        usbDevice.Serial = regValue.Data.Replace("&0", "");
 
                         //get all Friendly Name values
                         var serial = usbDevice.USBSTOR_FullName;
@@ -241,10 +242,11 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
         /// <summary>
         /// Scans setupapi log lines. It finds the first line that mentions the serial, then the
         /// first "Boot Session" or "Section start" line at or after it, and returns the time from
-        /// that line. It returns empty if either line is missing.
+        /// that line. It returns empty if the serial is empty or either line is missing.
         /// </summary>
         private static string SearchFirstConnection(IEnumerable<string> allLines, string serial)
         {
+            if (string.IsNullOrEmpty(serial)) { return string.Empty; }
             // This is deferred LINQ. GetFirstIndex and ElementAt each enumerate allLines again, so
             // allLines must be re-enumerable and must return the same lines every time.
             var filteredByConnecting = allLines.Where(t => t.IndexOf(serial, StringComparison.OrdinalIgnoreCase) >= 0 || t.Contains("Boot Session") || t.Contains("Section start"));
@@ -281,7 +283,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.Registry
         private static string GetDeviceName(IEnumerable<RegistryKeyResult> friendlyNameRegValues, string serial)
         {
             // The Windows Portable Devices key names contain the serial, so a substring match is
-            // used. The first FriendlyName found is used.
+            // used. The first FriendlyName found is used; an empty serial matches none.
+            if (string.IsNullOrEmpty(serial)) { return string.Empty; }
             var res = friendlyNameRegValues.FirstOrDefault(t => t.Data == "FriendlyName" && t.Key.Contains(serial));
             if (res == null)
             {

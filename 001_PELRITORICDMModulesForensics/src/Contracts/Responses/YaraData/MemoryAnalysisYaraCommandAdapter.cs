@@ -83,10 +83,9 @@ namespace PELRITOR.ICDM.Modules.Forensics.Contracts.Responses.YaraData
                     return false;
                 }
 
-                // Matches may be null even when Success is true. The null-conditional only guards
-                // this count, and the null is passed on through matches.
+                // Matches may be null even when Success is true; it is then passed on as an empty list.
                 s_log.Debug("Finished Yara: allLines[{0}]", memoryAnalysisYaraResponse.Matches?.Count());
-                matches = memoryAnalysisYaraResponse.Matches;
+                matches = memoryAnalysisYaraResponse.Matches ?? new List<string>();
                 return true;
             }
             catch (Exception ex)

@@ -9,7 +9,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings
     /// </summary>
     public class FilterShellContentConhost : IFilterShellContent
     {
-        static Regex s_regex = new Regex(@"\w:\\(\w,\\,\d)*>|mimikatz #");
+        static Regex s_regex = new Regex(@"\w:\\[\w,\\,\d]*>|mimikatz #");
 
         public List<string> GetContentFiltered(string[] shellContent)
         {
@@ -41,9 +41,12 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings
 
                         tempSetShellContent = $"{backwardLine}\n{line}\n{forwardLine}";
 
-                        // Skips the forward line already added, then keeps appending consecutive
+                        // Skips the forward line if it was added, then keeps appending consecutive
                         // positive lines.
-                        nextLine++;
+                        if (IsPositive(forwardLine))
+                        {
+                            nextLine++;
+                        }
                         forwardLine = nextLine < shellContent.Length ? shellContent[nextLine] : string.Empty;
                         while (((!string.IsNullOrEmpty(forwardLine)) && forwardLine.Length >= line.Length || IsPositive(forwardLine)) &&
                             nextLine < shellContent.Length)
@@ -56,15 +59,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessStrings
                             nextLine++;
 
                             forwardLine = nextLine < shellContent.Length ? shellContent[nextLine] : string.Empty;
-                            if (IsPositive(forwardLine))
-                            {
-                                tempSetShellContent = $"{tempSetShellContent}\n{forwardLine}";
-                            }
                         }
 
-                        // Resuming at nextLine, the loop's i++ then skips the line at nextLine
-                        // itself.
-                        i = nextLine;
+                        // The loop's i++ resumes at nextLine, the first line not taken into the block.
+                        i = nextLine - 1;
 
                         // Runs of 14 or more whitespace characters are turned into line breaks.
                         var newValue = Regex.Replace(tempSetShellContent, @"\s{14,}", "\n");

@@ -67,13 +67,16 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
                 }
 
                 // Compile throws on any compile error, which skips the DB rules and leaves res
-                // false; behaviour rules already assigned are kept.
+                // false; behaviour rules already assigned are kept. Rules being replaced are
+                // released first.
                 using (var compiler = Compile(config.BehaviorRules, m_optionsDictionary))
                 {
+                    SafeDispose(m_yaraBehaviorRules, "m_yaraBehaviorRules");
                     m_yaraBehaviorRules = compiler.GetRules();
                 }
                 using (var compiler = Compile(config.DBRules, m_optionsDictionary))
                 {
+                    SafeDispose(m_yaraDBRules, "m_yaraDBRules");
                     m_yaraDBRules = compiler.GetRules();
                 }
                 res = true;
@@ -94,7 +97,7 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
                 using (var warnings = compiler.GetWarnings())
                 {
                     // A clean compile returns at once; otherwise errors are logged first, then
-                    // thrown, and warnings alone only get logged.
+                    // thrown after the compiler is released, and warnings alone only get logged.
                     if (errors.IsEmpty() && warnings.IsEmpty())
                         return compiler;
                     foreach (KeyValuePair<string, List<string>> kvp in errors.Dump())
@@ -103,7 +106,10 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
                         s_log.Error("ERROR:FROM::YARA::error[{0}][{1}]", kvp.Key, String.Join(",", kvp.Value.ToArray()));
                     }
                     if (!errors.IsEmpty())
+                    {
+                        compiler.Dispose();
                         throw new Exception("YSCompiler::FailedToCompile");
+                    }
                     foreach (KeyValuePair<string, List<string>> kvp in warnings.Dump())
                     {
                         s_log.Info("Warn:FROM::YARA::warning[{0}][{1}]", kvp.Key, String.Join(",", kvp.Value.ToArray()));
@@ -146,8 +152,8 @@ namespace PELRITOR.ICDM.Modules.Forensics.Logic.MemoryAnalysis.ProcessYaraAnalys
         {
             try
             {
-                // Each call creates a new context without disposing the previous one; only the
-                // last one is released by Dispose.
+                // Each call releases the previous context before creating a new one.
+                SafeDispose(m_yaraContext, "m_yaraContext");
                 m_yaraContext = new YSContext();
                 return CompileYaraRules(config);
             }
