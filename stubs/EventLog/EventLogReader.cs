@@ -47,13 +47,18 @@ namespace System.Diagnostics.Eventing.Reader
         public object Value { get; private set; }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         public int Id { get; internal set; }
 
         public DateTime? TimeCreated { get; internal set; }
 
         public IList<EventProperty> Properties { get; internal set; }
+
+        /// <summary>The record holds no handle here: nothing to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class EventLogReader : IDisposable

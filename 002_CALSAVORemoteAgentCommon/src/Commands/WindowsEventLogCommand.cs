@@ -66,6 +66,7 @@ namespace CALSAVO.RemoteAgent.Common.Commands
                     {
                         s_log.Error(ex, "ERROR::Event::GetWindowsEventLogsByIDs");
                     }
+                    eventRecord.Dispose();
                     eventRecord = eventReader.ReadEvent();
                 }
                 res.Events = eventsInfo;

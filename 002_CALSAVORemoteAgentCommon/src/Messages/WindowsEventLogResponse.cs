@@ -43,7 +43,6 @@ namespace CALSAVO.RemoteAgent.Common.Messages
                 for (int i = 0; i < record.Properties.Count; i++)
                 {
                     var eventProperty = record.Properties[i].Value;
-                    // A null property value throws here and aborts all remaining properties.
                     Properties[i] = new RemoteEventProperty(eventProperty);
 
                 }
@@ -69,11 +68,11 @@ namespace CALSAVO.RemoteAgent.Common.Messages
         }
 
         /// <summary>
-        /// Stores only the text form, so the original type is lost in transfer.
+        /// Stores only the text form, so the original type is lost in transfer; a null value stays null.
         /// </summary>
         public RemoteEventProperty(object value)
         {
-            Value = value.ToString();
+            Value = value?.ToString();
         }
 
         public string Value { get; set; }

@@ -38,10 +38,8 @@ namespace CALSAVO.RemoteAgent.Common.Utils
 
         public static bool IsWin7()
         {
-            // MajorRevision and MinorRevision are the upper and lower 16 bits of the revision
-            // number, not the OS version numbers.
-            return (Environment.OSVersion.Version.MajorRevision == 6 &&
-                Environment.OSVersion.Version.MinorRevision == 1);
+            return (Environment.OSVersion.Version.Major == 6 &&
+                Environment.OSVersion.Version.Minor == 1);
         }
 
         public static bool IsWin7New()

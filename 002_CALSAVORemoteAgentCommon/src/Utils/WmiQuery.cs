@@ -106,6 +106,7 @@ namespace CALSAVO.RemoteAgent.Common.Utils
                     {
                         T dev = parseRecord(m);
                         results.Add(dev);
+                        m.Dispose();
                     }
                 }
             }

@@ -55,6 +55,10 @@ namespace CALSAVO.RemoteAgent.Common.Utils.FileInUseFallback
 
         public void Dispose()
         {
+            if (File.Exists(LocalPathToCopiedFile))
+            {
+                File.Delete(LocalPathToCopiedFile);
+            }
         }
 
         /// <summary>
