@@ -18,8 +18,8 @@ namespace Security.Tests
             var info = new ProcessStartInfo("/bin/sh", "-c \"read x; : " + Marker + "\"") { UseShellExecute = false, RedirectStandardInput = true };
             using (Process shell = Process.Start(info))
             {
-                // Once the shell runs, the loader has mapped its libraries.
-                SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + shell.Id + "/maps").Contains("libc.so.6"), 10000);
+                // Until exec the child is a copy of mono, whose maps already hold libc: wait for the shell's own command line, then for its loader.
+                SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + shell.Id + "/cmdline").Contains(Marker) && File.ReadAllText("/proc/" + shell.Id + "/maps").Contains("libc.so.6"), 10000);
                 try { test(shell); }
                 finally { shell.Kill(); shell.WaitForExit(); }
             }
