@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -16,10 +15,8 @@ namespace Security.Tests
         private static void WithShell(Action<Process> test)
         {
             var info = new ProcessStartInfo("/bin/sh", "-c \"read x; : " + Marker + "\"") { UseShellExecute = false, RedirectStandardInput = true };
-            using (Process shell = Process.Start(info))
+            using (Process shell = TestEnvironment.StartProgram(info))
             {
-                // Until exec the child is a copy of mono, whose maps already hold libc: wait for the shell's own command line, then for its loader.
-                SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + shell.Id + "/cmdline").Contains(Marker) && File.ReadAllText("/proc/" + shell.Id + "/maps").Contains("libc.so.6"), 10000);
                 try { test(shell); }
                 finally { shell.Kill(); shell.WaitForExit(); }
             }

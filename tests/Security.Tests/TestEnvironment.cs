@@ -30,6 +30,18 @@ namespace Security.Tests
             return Newtonsoft.Json.Linq.JObject.Parse(CollectorHost.Program.Run(requestJson, SettingsFile));
         }
 
+        /// <summary>
+        /// Starts a child and returns once it runs its own program with its libraries mapped: until exec
+        /// the child is a copy of mono, whose command line is this one's and whose maps already hold libc.
+        /// </summary>
+        public static System.Diagnostics.Process StartProgram(System.Diagnostics.ProcessStartInfo info)
+        {
+            System.Diagnostics.Process process = System.Diagnostics.Process.Start(info);
+            System.Threading.SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + process.Id + "/cmdline") != File.ReadAllText("/proc/self/cmdline")
+                && File.ReadAllText("/proc/" + process.Id + "/maps").Contains("libc.so.6"), 10000);
+            return process;
+        }
+
         /// <summary>A request of one batch whose jobs are given as (TypeName, Data JSON) pairs.</summary>
         public static string Request(params string[] typeNamesAndData)
         {

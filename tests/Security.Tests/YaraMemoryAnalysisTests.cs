@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PELRITOR.ICDM.Modules.Forensics.Contracts.Requests.MemoryAnalysis;
@@ -40,11 +39,7 @@ namespace Security.Tests
             {
                 info.EnvironmentVariables["LD_PRELOAD"] = preload;
             }
-            Process process = Process.Start(info);
-            // Until exec the child is a copy of mono: wait for its own command line, then for its loader.
-            SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + process.Id + "/cmdline") != File.ReadAllText("/proc/self/cmdline")
-                && File.ReadAllText("/proc/" + process.Id + "/maps").Contains("libc.so.6"), 10000);
-            return process;
+            return TestEnvironment.StartProgram(info);
         }
 
         static string Match(int command, int pid)
